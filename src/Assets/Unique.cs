@@ -103,6 +103,7 @@ public class Unique : MonoBehaviour
         AgainButton.SetActive(false);
         Content.SetActive(true);
 
+        StopAllCoroutines(); //上一局的关卡协程
         StartCoroutine(NewLevel());
     }
     void GameOver()
