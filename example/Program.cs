@@ -10,6 +10,8 @@ using UnityEngine.UI;
 
 public static class Program
 {
+    const string Help = "commands: start, again, tap N (0 to 15); an empty line shows the screen";
+
     public static Unique BuildScene()
     {
         RectTransform canvas = Make<RectTransform>("Canvas", null);
@@ -65,7 +67,7 @@ public static class Program
             for (string line; (line = Console.ReadLine()) != null;) commands.Add(line.Trim());
             commands.CompleteAdding();
         }) { IsBackground = true }.Start();
-        Console.WriteLine("commands: start, again, tap N (0 to 15); an empty line shows the screen");
+        Console.WriteLine(Help);
 
         Stopwatch clock = Stopwatch.StartNew();
         double last = 0;
@@ -89,7 +91,7 @@ public static class Program
             : words.Length == 2 && words[0] == "tap" && int.TryParse(words[1], out int n) && n >= 0 && n < 16 ? game.Grids[n].gameObject
             : null;
         if (button != null && !Click(button)) Console.WriteLine(command + ": not on the screen");
-        else if (button == null && command != "") Console.WriteLine("commands: start, again, tap N (0 to 15); an empty line shows the screen");
+        else if (button == null && command != "") Console.WriteLine(Help);
     }
 
     static void Show(Unique game)
