@@ -203,6 +203,7 @@ namespace UnityEngine
         public static void SetInt(string key, int value)
         {
             Dictionary<string, int> prefs = Load();
+            if (prefs.TryGetValue(key, out int saved) && saved == value) return;
             prefs[key] = value;
             System.IO.File.WriteAllLines(File, prefs.Select(p => p.Key + "=" + p.Value));
         }
