@@ -144,7 +144,7 @@ public class Unique : MonoBehaviour
         StopAllCoroutines();
         StartCoroutine(NewLevel());
     }
-    void Degree()
+    void SetDifficulty()
     {
         countTime = 5 - score / 100; //越来越快
         moveTime = gridTime * (6 - score / 100) / 10; //越来越短
@@ -162,7 +162,7 @@ public class Unique : MonoBehaviour
 
     IEnumerator NewLevel()
     {
-        Degree();
+        SetDifficulty();
         DOTween.Clear();
         RecoverInit();
 
