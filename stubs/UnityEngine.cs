@@ -29,6 +29,8 @@ namespace UnityEngine
             this.y = y;
             this.z = z;
         }
+
+        public static Vector3 one => new Vector3(1f, 1f, 1f);
     }
 
     // Holds only a local turn, in degrees, that DOLocalRotate can change
@@ -103,7 +105,7 @@ namespace UnityEngine
     {
         public Vector3 localPosition;
         public Quaternion localRotation;
-        public Vector3 localScale = new Vector3(1f, 1f, 1f);
+        public Vector3 localScale = Vector3.one;
 
         public Transform Find(string child) => gameObject.children.Find(c => c.name == child)?.GetComponent<Transform>();
     }

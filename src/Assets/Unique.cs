@@ -84,7 +84,7 @@ public class Unique : MonoBehaviour
             Grids[i].localRotation = gridsRotation[i];
             Grids[i].GetComponent<Image>().color = gridsColor[i];
             Grids[i].Find("Text").GetComponent<Text>().text = string.Empty;
-            Grids[i].localScale = new Vector3(1f, 1f, 1f);
+            Grids[i].localScale = Vector3.one;
         }
     }
 
